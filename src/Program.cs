@@ -1,0 +1,43 @@
+using BlazorApp.Components;
+using BlazorApp.Services.Interfaces;
+using BlazorApp.Services.Linux;
+using BlazorApp.Services.Windows;
+using System.Collections.Concurrent;
+
+public class Program
+{
+    static void Main(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+
+        builder.Services.AddRazorComponents()
+            .AddInteractiveServerComponents();
+
+        // Must name an existing interface on the host or InitAsync throws.
+        string canInterface = "can0";
+
+        // One service instance is shared by every page and circuit; Windows uses the USB adapter,
+        // other systems bind the SocketCAN interface named above.
+        builder.Services.AddSingleton<ICanService>(sp =>
+            OperatingSystem.IsWindows()
+                ? new PcanCanService()
+                : new SocketCanService(canInterface, new ConcurrentQueue<uint>()));
+
+        var app = builder.Build();
+
+        if (!app.Environment.IsDevelopment())
+        {
+            app.UseExceptionHandler("/Error");
+            app.UseHsts();
+        }
+
+        app.UseHttpsRedirection();
+        app.UseAntiforgery();
+
+        app.MapStaticAssets();
+        app.MapRazorComponents<App>()
+            .AddInteractiveServerRenderMode();
+
+        app.Run();
+    }
+}
