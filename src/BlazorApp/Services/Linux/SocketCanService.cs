@@ -31,7 +31,7 @@ public class SocketCanService : ICanService, IDisposable
     {
         // InitAsync must run before ReadAsync or StartStream, which use this socket without a null
         // check.
-        sock = new Socket(AddressFamily.ControllerAreaNetwork, SocketType.Raw, (ProtocolType)CAN_RAW);
+        sock = new Socket(AddressFamily.ControllerAreaNetwork, SocketType.Raw, ProtocolType.Raw);
 
         // if_nametoindex returns 0 when the name is unknown, so 0 means the interface does not
         // exist.
