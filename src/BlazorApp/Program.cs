@@ -1,4 +1,6 @@
 using BlazorApp.Components;
+using BlazorApp.Models.Canopen;
+using BlazorApp.Models.Canopen.Eds;
 using BlazorApp.Services.Interfaces;
 using BlazorApp.Services.Linux;
 using BlazorApp.Services.Windows;
@@ -22,6 +24,10 @@ public class Program
             OperatingSystem.IsWindows()
                 ? new PcanCanService()
                 : new SocketCanService(canInterface, new ConcurrentQueue<uint>()));
+
+        // Each device described under CanopenDevices in appsettings.json decodes its node's TPDOs.
+        foreach (var device in builder.Configuration.GetSection("CanopenDevices").Get<List<EdsDevice>>() ?? new())
+            CanopenDeviceRegistry.Register(new EdsDeviceDecoder(device));
 
         var app = builder.Build();
 

@@ -1,4 +1,5 @@
 using System.Net;
+using BlazorApp.Models;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace BlazorApp.Tests;
@@ -36,5 +37,12 @@ public class AppTests : IClassFixture<WebApplicationFactory<Program>>
 
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         Assert.Contains("404 - Page Not Found", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public void DecodesTheExampleDeviceFromTheSettings()
+    {
+        Assert.Equal("Statusword: 55, Velocity: 25 rpm",
+            CanopenDecoder.GetValue(0x185, [0x37, 0x00, 0xFA, 0x00, 0x00, 0x00], 6));
     }
 }
