@@ -45,7 +45,7 @@ public static class PCANBasic
 
     public static TPCANStatus Read(TPCANHandle channel, out TPCANMsg message, out TPCANTimestamp timestamp)
     {
-        message = new TPCANMsg { DATA = new byte[8] };
+        message = default;
         timestamp = default;
         return open.ContainsKey(channel) ? TPCANStatus.PCAN_ERROR_QRCVEMPTY : TPCANStatus.PCAN_ERROR_INITIALIZE;
     }
