@@ -42,14 +42,17 @@ public class CanPageTests : BunitContext
     {
         var cut = StartedPage();
 
-        Can0.Send("08C#0102", "70D#33");
+        Can0.Send("08C#0102", "70D#33", "18C#01");
 
-        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count));
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll("tbody tr").Count));
         var cells = cut.FindAll("tbody tr")[0].QuerySelectorAll("td");
         Assert.Contains("SYNC/Emergency (node 12)", cells[1].TextContent);
         Assert.Contains("0x08C", cells[1].TextContent);
         Assert.Equal("2", cells[3].TextContent);
         Assert.Equal(["01", "02"], cells[4].QuerySelectorAll("input").Select(i => i.GetAttribute("value")));
+        Assert.Contains("Function: Heartbeat", cut.FindAll("tbody tr")[1].TextContent);
+        Assert.Contains("Function: TPDO", cut.FindAll("tbody tr")[2].TextContent);
+        Assert.Contains("Priority: TPDO1", cut.FindAll("tbody tr")[2].TextContent);
 
         cut.Find("button.btn-danger").Click();
         Assert.Equal("Stopped", cut.Find("p strong").TextContent);

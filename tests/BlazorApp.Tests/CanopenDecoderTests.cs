@@ -27,6 +27,15 @@ public class CanopenDecoderTests
     }
 
     [Fact]
+    public void MeaningFollowsTheCanopenFunctionCodes()
+    {
+        Assert.Equal("TPDO1", CanopenDecoder.GetMeaning(0x185));
+        Assert.Equal("RPDO1", CanopenDecoder.GetMeaning(0x205));
+        Assert.Equal("TPDO4", CanopenDecoder.GetMeaning(0x485));
+        Assert.Equal("Heartbeat (node 5)", CanopenDecoder.GetMeaning(0x705));
+    }
+
+    [Fact]
     public void OtherFramesAndUndecodedTpdosFallBackToTheHexOfTheirLength()
     {
         RegisterFourTpdos(22);

@@ -15,14 +15,16 @@ public class CanopenDecoder
         {
             0x0 => $"NMT / Network (node {node})",
             0x1 => $"SYNC/Emergency (node {node})",
-            0x2 => $"TPDO1",
-            0x3 => $"TPDO2",
+            0x2 => $"Timer Sync (node {node})",
+            0x3 => $"TPDO1",
             0x4 => $"RPDO1",
-            0x5 => $"RPDO2",
-            0x6 => $"Timer Sync (node {node})",
-            0x7 => $"?? {node}",
-            0x8 => $"Emergency (node {node})",
-            0x9 => $"Heartbeat (node {node})",
+            0x5 => $"TPDO2",
+            0x6 => $"RPDO2",
+            0x7 => $"TPDO3",
+            0x8 => $"RPDO3",
+            0x9 => $"TPDO4",
+            0xA => $"RPDO4",
+            0xE => $"Heartbeat (node {node})",
             _ => $"Unknown (node {node})"
         };
     }
