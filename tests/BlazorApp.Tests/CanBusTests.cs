@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
+using BlazorApp.Models;
 using BlazorApp.Components.Pages;
 using BlazorApp.Services.Interfaces;
 using BlazorApp.Services.Linux;
@@ -93,6 +95,27 @@ public class SocketCanServiceTests
         Assert.Equal([0x181u, 0x701u], frames.Select(f => f.Id));
         Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, frames[0].Data);
         Assert.Equal(1, frames[1].Length);
+    }
+
+    [Fact]
+    public async Task TwoStreamsOnOneServiceParseEachFrameOnce()
+    {
+        using var service = new SocketCanService("can0", new());
+        var frames = new ConcurrentQueue<CanMessage>();
+        service.OnMessageReceived += frames.Enqueue;
+        await service.InitAsync();
+        service.StartStream();
+        service.StartStream();
+
+        // A socket queues ten frames, so they go in batches of ten; each frame's last data byte
+        // is the low byte of its id, after i % 8 zero bytes.
+        for (int batch = 0; batch < 100; batch++)
+            Can0.Send([.. Enumerable.Range(batch * 10 + 1, 10).Select(i => $"{i:X3}#{new string('0', i % 8 * 2)}{i % 256:X2}")]);
+        await Task.Delay(500);
+
+        Assert.NotEmpty(frames);
+        Assert.Equal(frames.Count, frames.DistinctBy(f => f.Id).Count());
+        Assert.All(frames, f => Assert.Equal((byte)f.Id, f.Data[^1]));
     }
 
     [Fact]

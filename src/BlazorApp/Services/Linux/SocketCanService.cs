@@ -17,7 +17,6 @@ public class SocketCanService : ICanService, IDisposable
 
     private Socket sock;
     private string ifName;
-    private readonly byte[] _buffer = new byte[CAN_FRAME_SIZE];
 
     public event Action<CanMessage>? OnMessageReceived;
 
@@ -84,6 +83,8 @@ public class SocketCanService : ICanService, IDisposable
         // and end the task.
         _ = Task.Run(async () =>            // fire-and-forget
         {
+            // Each loop receives into a buffer of its own, so a second Start cannot overwrite it.
+            var buffer = new byte[CAN_FRAME_SIZE];
             while (true)
             {
                 // Polls Available every 1 ms rather than blocking in Receive.
@@ -93,21 +94,21 @@ public class SocketCanService : ICanService, IDisposable
                     continue;
                 }
 
-                int n = sock.Receive(_buffer);
+                int n = sock.Receive(buffer);
 
                 // Short reads are dropped, so only full 16-byte frames reach subscribers.
                 if (n < CAN_FRAME_SIZE) continue;
 
-                byte length = Math.Min(_buffer[4], (byte)8);
+                byte length = Math.Min(buffer[4], (byte)8);
                 var msg = new CanMessage
                 {
-                    Id = BitConverter.ToUInt32(_buffer, 0),
+                    Id = BitConverter.ToUInt32(buffer, 0),
                     Length = length,
                     Data = new byte[length]
                 };
-                // Data is a fresh array each frame, so the shared receive buffer can be reused
+                // Data is a fresh array each frame, so the receive buffer can be reused
                 // next iteration.
-                for (int i = 0; i < length; i++) msg.Data[i] = _buffer[8 + i];
+                for (int i = 0; i < length; i++) msg.Data[i] = buffer[8 + i];
 
                 OnMessageReceived?.Invoke(msg);
             }
