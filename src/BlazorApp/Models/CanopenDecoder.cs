@@ -9,9 +9,9 @@ public class CanopenDecoder
         byte node = (byte)(id & 0x7F);
         // The 11-bit id splits into a 4-bit function code (bits 7..10) and a 7-bit node (bits
         // 0..6); e.g. 0x185 gives function 3, node 5.
-        int cob = (int)((id >> 7) & 0x0F);
+        int funcCode = (int)((id >> 7) & 0x0F);
 
-        return cob switch
+        return funcCode switch
         {
             0x0 => $"NMT / Network (node {node})",
             0x1 => $"SYNC/Emergency (node {node})",
@@ -32,17 +32,17 @@ public class CanopenDecoder
     public static string GetValue(uint id, byte[] data, byte length)
     {
         int node = (int)(id & 0x7F);
-        int cob = (int)((id >> 7) & 0x0F);
+        int funcCode = (int)((id >> 7) & 0x0F);
 
         // Zero-length frames give an empty string, which the value filter treats as no match.
         if (length == 0) return "";
 
         var decoder = CanopenDeviceRegistry.GetDecoder(node);
         // TPDO1..TPDO4 are sent with function codes 0x3, 0x5, 0x7 and 0x9
-        if (decoder != null && (cob is 0x3 or 0x5 or 0x7 or 0x9))
+        if (decoder != null && (funcCode is 0x3 or 0x5 or 0x7 or 0x9))
         {
             // Maps function code to PDO number: 3→1, 5→2, 7→3, 9→4.
-            var decoded = decoder.DecodeTpdo((cob - 1) / 2, data, length);
+            var decoded = decoder.DecodeTpdo((funcCode - 1) / 2, data, length);
             // An empty decode falls back to the hex dump.
             if (!string.IsNullOrEmpty(decoded))
                 return decoded;
