@@ -46,7 +46,7 @@ public class SocketCanService : ICanService, IDisposable
     public Task<List<CanMessage>> ReadAsync()
     {
         var list = new List<CanMessage>();
-        Span<byte> buf = stackalloc byte[16];
+        Span<byte> buf = stackalloc byte[CAN_FRAME_SIZE];
 
         while (sock.Available > 0)
         {
